@@ -10,7 +10,7 @@ using KBiPlRedBD.ServiceReference;
 
 namespace KBiPlRedBD.Stubs
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServer : IKBiPlRedWCF
     {
         // Providers' data, one store for all sessions.
