@@ -38,23 +38,24 @@ namespace KBiPlRedBD.Stubs
                 throw new FaultException(operation + ": no user has logged in on this session");
         }
 
-        private static bool FirstItemEmpty(object[] items)
+        // Answers 1 with the error text where the first item is missing or empty; else echoes the input.
+        private static int EchoInput(object[] pDataIN, string missing, out object[] pDataOUT, out string pStError)
         {
-            return items == null || items.Length == 0 || string.IsNullOrEmpty(Convert.ToString(items[0]));
+            pDataOUT = new object[0];
+            pStError = missing;
+            if (pDataIN == null || pDataIN.Length == 0 || string.IsNullOrEmpty(Convert.ToString(pDataIN[0])))
+                return 1;
+            pDataOUT = pDataIN;
+            pStError = "";
+            return 0;
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            pDataOUT = new object[0];
-            if (FirstItemEmpty(pDataIN))
-            {
-                pStError = "The user is missing";
-                return 1;
-            }
-            user = Convert.ToString(pDataIN[0]);
-            pDataOUT = pDataIN;
-            pStError = "";
-            return 0;
+            var result = EchoInput(pDataIN, "The user is missing", out pDataOUT, out pStError);
+            if (result == 0)
+                user = Convert.ToString(pDataIN[0]);
+            return result;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -148,15 +149,7 @@ namespace KBiPlRedBD.Stubs
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             LoggedIn("EjecutarSQL");
-            pDataOUT = new object[0];
-            if (FirstItemEmpty(pDataIN))
-            {
-                pStError = "The SQL statement is missing";
-                return 1;
-            }
-            pDataOUT = pDataIN;
-            pStError = "";
-            return 0;
+            return EchoInput(pDataIN, "The SQL statement is missing", out pDataOUT, out pStError);
         }
     }
 }
