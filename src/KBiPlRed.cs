@@ -516,13 +516,16 @@ namespace KBiPlRedBD
         
         /// <summary>
         /// The two values are passed straight to ServiceWrapper and kept for reconnects. Each call
-        /// creates a new channel without closing the previous one.
+        /// creates a new channel and then aborts the previous one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            var previous = (IClientChannel)com;
             com = new ServiceWrapper<IKBiPlRedWCF>(valueA, valueB).Channel;
+            if (previous != null)
+                previous.Abort();
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

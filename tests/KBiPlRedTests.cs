@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
@@ -56,7 +57,7 @@ namespace KBiPlRedBD.Tests
         }
 
         [Fact]
-        public void ProgramLoginLogsInTheUserOrAnswersTheServersError()
+        public void ProgramLoginLogsInTheUserOrAnswersTheServersErrorAndANewSetAppserverDropsTheOldChannel()
         {
             IKBiPlRed server = Connect();
             object dataOut;
@@ -65,6 +66,8 @@ namespace KBiPlRedBD.Tests
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
             Assert.Equal(1, server.ProgramLogin(new object[] { "" }, out dataOut, out error));
             Assert.Equal("The user is missing", error);
+            server.Set_Appserver("localhost", port.ToString());
+            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
         }
 
         [Fact]
