@@ -14,7 +14,7 @@ namespace KBiPlRedBD
         /// This must be called before any other member, because it creates the channel every other
         /// call uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB); 
+        void Set_Appserver(string host, string port); 
         int ProgramLogin(object p_data_in,out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -23,8 +23,8 @@ namespace KBiPlRedBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Spanish message telling the user the idle time was exceeded and to enter again. It is
         /// appended to timeout and connection errors.
@@ -504,7 +504,7 @@ namespace KBiPlRedBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // This call goes through the public ProgramLogin, so g_data_in is reassigned to the
             // same value. A communication failure or timeout here comes back as 0 rather than an
             // exception, so the retry goes ahead on the new channel.
@@ -518,12 +518,12 @@ namespace KBiPlRedBD
         /// The two values are passed straight to ServiceWrapper and kept for reconnects. Each call
         /// creates a new channel and then aborts the previous one.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             var previous = (IClientChannel)com;
-            com = new ServiceWrapper<IKBiPlRedWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKBiPlRedWCF>(host, port).Channel;
             if (previous != null)
                 previous.Abort();
         }
