@@ -323,8 +323,7 @@ namespace KBiPlRedBD
         {
             try
             {
-                var pResultado = com.BuscarFechaServidor();
-                return pResultado;
+                return com.BuscarFechaServidor();
             }
             
             catch (FaultException ex)
@@ -405,8 +404,7 @@ namespace KBiPlRedBD
             {
                 object[] pDataIn;
                 pDataIn = (object[])pDataIN;
-                var pResultado = com.GenerarRMT(pDataIn);                
-                return pResultado;
+                return com.GenerarRMT(pDataIn);
             }
             
             catch (FaultException ex)
