@@ -70,7 +70,7 @@ namespace KBiPlRedBD
             if (Params is DBNull)
                 Params = "";
             object[] cpParams;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
                 cpParams = (object[])Params;
             else
             {
